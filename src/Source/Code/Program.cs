@@ -810,7 +810,7 @@ namespace Glow {
 				graphicsScreen.Clear(Color.Gray);
 			}
 			else {
-				graphicsScreen.Clear(Color.Black);
+				graphicsScreen.FillRectangle(backgroundBrush, screenRectangle);
 			}
 
 			int newLeftPos = screenRectangle.X + (screenRectangle.Width - image.Width) / 2;
@@ -820,7 +820,7 @@ namespace Glow {
 
 			// Image sequence format output
 			if (currentFrameNumber >= 0 && currentFrameNumber < frameCount) {
-				string frameFileName = new Regex(@"(?:_\d{3})?(?=\.[^.]*$)").Replace(saveFileDialog.FileName, string.Format("_{0:d3}", 1 + currentFrameNumber));
+				string frameFileName = new Regex(@"(?:_\d{3})?(?=\.[^.]*$)").Replace(saveFileDialog.FileName, string.Format("_{0:d3}", 1 + currentFrameNumber), 1);
 				try {
 					image.Save(frameFileName, ImageFormat.Png);
 					statusBar.Text = string.Format("File \"{0}\" was saved successfully", new FileInfo(frameFileName).Name);
