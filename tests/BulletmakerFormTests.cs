@@ -67,8 +67,9 @@ namespace Glow {
 			Assert.NotEqual(screen.GetPixel(preview.X + 1, preview.Y + 1), screen.GetPixel(centre.X, centre.Y));
 
 			Control<CheckBox>("checkBoxBorder").Checked = true;
-			Assert.Equal(Color.Gray.ToArgb(), Paint().GetPixel(preview.X + 1, preview.Y + 1).ToArgb());
-			Assert.Equal(Color.Black.ToArgb(), Paint().GetPixel(centre.X - 31, centre.Y - 31).ToArgb());
+			Bitmap bordered = Paint();
+			Assert.Equal(Color.Gray.ToArgb(), bordered.GetPixel(preview.X + 1, preview.Y + 1).ToArgb());
+			Assert.Equal(Color.Black.ToArgb(), bordered.GetPixel(centre.X - 31, centre.Y - 31).ToArgb());
 
 			Control<CheckBox>("checkBoxBorder").Checked = false;
 			Control<NumericUpDown>("numericUpDownFrames").Value = 2;
