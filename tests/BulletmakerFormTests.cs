@@ -77,6 +77,15 @@ namespace Glow {
 			Bitmap first = Paint(), second = Paint(), third = Paint();
 			Assert.Equal(Png(first), Png(third));
 			Assert.NotEqual(Png(first), Png(second));
+
+			Control<NumericUpDown>("numericUpDownBitmapSize").Value = 1024;
+			long memory = System.Diagnostics.Process.GetCurrentProcess().WorkingSet64;
+			using (Graphics graphics = Graphics.FromImage(first)) {
+				for (int i = 0; i < 50; i++) {
+					Call("PaintBullet", graphics);
+				}
+			}
+			Assert.True(System.Diagnostics.Process.GetCurrentProcess().WorkingSet64 - memory < 100 << 20);
 		}
 
 		[Fact]

@@ -830,6 +830,11 @@ namespace Glow {
 					currentFrameNumber = int.MaxValue;
 				}
 			}
+			particlePen.Dispose();
+			trailPen.Dispose();
+			backgroundBrush.Dispose();
+			graphics.Dispose();
+			image.Dispose();
 
 			if (currentFrameNumber < int.MaxValue) ++currentFrameNumber;
 			else currentFrameNumber = frameCount;
