@@ -790,9 +790,9 @@ namespace Glow {
 			float x = bitmapSize * 0.5f;
 			float y = x;
 			for (int i = 0; i < particleCount; i++) {
-				double angle = rand.NextDouble() * 3.14159265358979323846 * 2;
+				double angle = rand.NextDouble() * Math.PI * 2;
 				double distance = rand.NextDouble() * bitmapSize * 0.5;
-				distance *= Math.Cos(rand.NextDouble() * 3.14159265358979323846);
+				distance *= Math.Cos(rand.NextDouble() * Math.PI);
 				float newX = (float)(bitmapSize / 2.0 + Math.Sin(angle) * distance);
 				float newY = (float)(bitmapSize / 2.0 + Math.Cos(angle) * distance);
 				for (int j = 0; j < thickness; j++) {
