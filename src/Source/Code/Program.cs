@@ -657,8 +657,8 @@ namespace Glow {
 				MessageBox.Show("Invalid file format.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				return;
 			}
-			string filterDotExtension = filters[filterStartIndex].Substring(2, 3).ToLower();
-			switch (filterDotExtension) {
+			string filterExtension = filters[filterStartIndex].Substring(2, 3).ToLower();
+			switch (filterExtension) {
 				case "png": {
 					if (!saveFileDialog.FileName.ToLower().EndsWith(".png")) {
 						saveFileDialog.FileName += ".png";
